@@ -73,8 +73,9 @@ namespace wav2mp3
                 if (_opt.verbose)
                 {
                     Util.log("無檔案");
-                    _done = true;
                 }
+                _done = true;
+                timer.Enabled = true;
             }
         }
 
@@ -239,9 +240,7 @@ namespace wav2mp3
             // below.
             string[] _candidateFiles = System.IO.Directory.GetFiles(srcDir, "*.wav");
 
-            string[] _candidateFiles2 = System.IO.Directory.GetFiles(srcDir, "*.wav");
-
-            _allFiles = _allFiles.Concat(_candidateFiles).Concat(_candidateFiles2).ToArray();
+            _allFiles = _allFiles.Concat(_candidateFiles).ToArray();
 
             string[] subdirs = System.IO.Directory.GetDirectories(srcDir);
 
