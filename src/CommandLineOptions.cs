@@ -49,13 +49,16 @@ namespace wav2mp3
                         _output = source;
                     else
                     {
-                        // A failure to create the folder is ignored, and the path is stored
-                        // anyway.
+                        // A folder that can't be created stops the run before any conversion.
                         try
                         {
                             Directory.CreateDirectory(value);
                         }
-                        catch { }
+                        catch
+                        {
+                            Util.log("無法建立輸出目錄" + value);
+                            System.Environment.Exit(1);
+                        }
 
                         _output = value;
                     }

@@ -71,7 +71,7 @@ namespace wav2mp3
                 catch
                 {
                     Console.Write("無法寫入記錄檔" + Util.logFile);
-                    Environment.Exit(0);
+                    Environment.Exit(1);
                 }
             }
 
@@ -80,7 +80,7 @@ namespace wav2mp3
             {
                 Util.log("未指定來源檔案");
                 Console.Write(_opt.GetUsage());
-                Environment.Exit(0);
+                Environment.Exit(1);
             }
             else
             {
@@ -97,7 +97,7 @@ namespace wav2mp3
                     Util.log("指定來源檔案或目錄不存在");
                     Console.Write(_opt.GetUsage());
 
-                    Environment.Exit(0);
+                    Environment.Exit(1);
                 }
 
 

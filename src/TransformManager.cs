@@ -13,7 +13,7 @@ namespace wav2mp3
     /// <summary>
     /// Converts the files one at a time, each on a new thread, with a repeating timer enforcing the
     /// per-file timeout. _currentFileIndex is read and advanced by both the worker and timer
-    /// threads.
+    /// threads, under _indexLock.
     /// </summary>
     class TransformManager
     {
@@ -29,6 +29,8 @@ namespace wav2mp3
 
 
         private int _timerStartIndex = 0;
+
+        private object _indexLock = new object();
 
         System.Timers.Timer timer;      //for Timeout
 
@@ -112,7 +114,13 @@ namespace wav2mp3
             Util.log("=============================================");
             Util.log("開始轉置：" + _sourceFile + " => " + _outputFile);
 
+            // Records which file this timer run covers, before its worker can move the index on.
+            // timer_Elapsed treats a file as timed out only while the index has not moved on.
+            _timerStartIndex = _currentFileIndex;
+
             t = new System.Threading.Thread(new System.Threading.ThreadStart(WaveToMP3));
+            // A worker past its timeout is not stopped, and must not keep the program running.
+            t.IsBackground = true;
 
             t.Start();
 
@@ -120,18 +128,15 @@ namespace wav2mp3
 
             if (_opt.verbose)
                 Util.log("timer_Enabled" + System.DateTime.Now.ToString("mm:ss"));
-
-            // Records which file this timer run covers. timer_Elapsed treats a file as timed out
-            // only while the index has not moved on.
-            _timerStartIndex = _currentFileIndex;
         }
 
         /// <summary>
         /// Runs on the worker thread. Any exception deletes the partial output, and the next file
-        /// is started either way.
+        /// is started either way, unless the timer has already failed this file.
         /// </summary>
         public void WaveToMP3()
         {
+            int fileIndex = _currentFileIndex;
             try
             {
                 using (var reader = new AudioFileReader(_sourceFile))
@@ -142,15 +147,22 @@ namespace wav2mp3
                     writer.Dispose();
                 }
             }
-            catch (Exception)
+            catch (Exception err)
             {
-                fileDeleteError();
+                lock (_indexLock)
+                    if (fileIndex == _currentFileIndex && !_done)
+                    {
+                        Util.log(err.Message);
+                        fileDeleteError();
+                    }
             }
             finally
             {
             }
            
-            ready();
+            lock (_indexLock)
+                if (fileIndex == _currentFileIndex && !_done)
+                    ready();
         }
 
         /// <summary>
@@ -198,22 +210,27 @@ namespace wav2mp3
             if (_opt.verbose)
                 Util.log("timer_Elapsed" + System.DateTime.Now.ToString("mm:ss"));
 
-            if (_done)
+            lock (_indexLock)
             {
-                finalize();
-            }
-            else 
-            {
-                // An unchanged index means the current file ran past the timeout. Its thread is
-                // not stopped; the output is deleted and the next file is started.
-                if (_currentFileIndex == _timerStartIndex)
+                if (_done)
                 {
-                    Util.log("檔案【" + _allFiles[_currentFileIndex] + "】轉置失敗");
-                    fileDeleteError();
-                    if (_currentFileIndex < _allFiles.Length - 1)
+                    finalize();
+                }
+                else 
+                {
+                    // An unchanged index means the current file ran past the timeout. Its thread is
+                    // not stopped; the output is deleted and the next file, if any, is started.
+                    if (_currentFileIndex == _timerStartIndex)
                     {
-                        _currentFileIndex++;
-                        executeThread();
+                        Util.log("檔案【" + _allFiles[_currentFileIndex] + "】轉置失敗");
+                        fileDeleteError();
+                        if (_currentFileIndex < _allFiles.Length - 1)
+                        {
+                            _currentFileIndex++;
+                            executeThread();
+                        }
+                        else
+                            _done = true;
                     }
                 }
             }

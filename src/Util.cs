@@ -7,6 +7,8 @@ namespace wav2mp3
     {
         public static string logFile = "";
 
+        private static object _logLock = new object();
+
         /// <summary>
         /// Returns the text before the last separator, so C:\a\b.wav gives C:\a. A name without a
         /// separator makes Substring throw.
@@ -22,23 +24,26 @@ namespace wav2mp3
         /// </summary>
         public static String getOutputFileName(String fileName)
         {
-            return Path.GetDirectoryName(fileName) + Path.DirectorySeparatorChar + Path.GetFileNameWithoutExtension(fileName) + ".mp3";
+            return Path.Combine(Path.GetDirectoryName(fileName), Path.GetFileNameWithoutExtension(fileName) + ".mp3");
         }
 
         /// <summary>
         /// Opens, appends and closes the log for every line, so each line reaches the file at once.
-        /// It is called from several threads.
+        /// It is called from several threads, so one line is written at a time.
         /// </summary>
         public static void log(String str)
         {
-            Console.WriteLine(str);
-
-            //Log檔
-            if (logFile != "")
+            lock (_logLock)
             {
-                StreamWriter sw = new StreamWriter(logFile, true);
-                sw.WriteLine(str);
-                sw.Close();
+                Console.WriteLine(str);
+
+                //Log檔
+                if (logFile != "")
+                {
+                    StreamWriter sw = new StreamWriter(logFile, true);
+                    sw.WriteLine(str);
+                    sw.Close();
+                }
             }
         }
     }

@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using System.Threading.Tasks;
 using NAudio.Wave;
 using Xunit;
 
@@ -175,13 +176,21 @@ namespace wav2mp3.Tests
         [Fact]
         public void FilePastTimeoutFailsAndNextIsStarted()
         {
-            // A named pipe blocks the reader until something writes to it.
+            // A named pipe blocks the reader until something writes to it: here only once the next
+            // file has started, so the failed file's worker ends late.
             string fifo = PathOf("x.wav");
             Process.Start("mkfifo", fifo).WaitForExit();
             MakeWav("sub/y.wav", 22050, 1);
+            Task lateEnd = Task.Run(() =>
+            {
+                while (!File.Exists(PathOf("sub/y.mp3")))
+                    Thread.Sleep(50);
+                File.WriteAllText(fifo, "not a wav");
+            });
 
             string log = Convert(false, _dir);
 
+            Assert.True(lateEnd.Wait(5000));
             Assert.Contains("檔案【" + fifo + "】轉置失敗\n", log);
             Assert.Equal(1, Count(log, "轉置失敗檔案刪除完成"));
             Assert.True(File.Exists(PathOf("sub/y.mp3")));
