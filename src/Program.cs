@@ -41,17 +41,10 @@ namespace wav2mp3
                 Console.Write("逾時秒數不得低於15");
             }
 
-            if (_opt.timeout < 15)
-            {
-                Console.Write("逾時秒數不得低於15");
-            }
-
             string[] compressions = new string[] { "None", "LZW" };
 
             //格式檢查
-            List<string> _compressions = compressions.ToList<string>();
-
-            if (!_compressions.Contains(_opt.compression))
+            if (!compressions.Contains(_opt.compression))
             {
                 Console.Write("不符合壓縮格式");
                 Environment.Exit(0);
