@@ -143,8 +143,6 @@ namespace wav2mp3
                 using (var writer = new LameMP3FileWriter(_outputFile, reader.WaveFormat, 128))
                 {
                     reader.CopyTo(writer);
-                    reader.Dispose();
-                    writer.Dispose();
                 }
             }
             catch (Exception err)
@@ -156,10 +154,7 @@ namespace wav2mp3
                         fileDeleteError();
                     }
             }
-            finally
-            {
-            }
-           
+
             lock (_indexLock)
                 if (fileIndex == _currentFileIndex && !_done)
                     ready();
@@ -173,7 +168,7 @@ namespace wav2mp3
         {
             if (_opt.verbose)
             {
-                Util.log("檔案【" + _allFiles[_currentFileIndex] + "】轉置完成，進度： " + (_currentFileIndex + 1).ToString() + "/" + _allFiles.Length.ToString());
+                Util.log("檔案【" + _allFiles[_currentFileIndex] + "】轉置完成，進度： " + (_currentFileIndex + 1) + "/" + _allFiles.Length);
                 Util.log(" ");
             }
 
@@ -251,8 +246,6 @@ namespace wav2mp3
         //找出目錄中的檔案
         private void processDirectory(string srcDir)
         {
-            string[] _tempFiles = new string[] { };
-
             // Takes only the .wav files in this folder; subfolders are covered by the recursion
             // below.
             string[] _candidateFiles = System.IO.Directory.GetFiles(srcDir, "*.wav");
