@@ -5,7 +5,7 @@ using Xunit;
 namespace wav2mp3.Tests
 {
     /// <summary>
-    /// Jobs decided by Main before any conversion: it calls Environment.Exit, so the built program
+    /// What Main decides before any conversion: it calls Environment.Exit, so the built program
     /// runs as a process.
     /// </summary>
     public class CommandLineTests

@@ -11,7 +11,7 @@ using Xunit;
 namespace wav2mp3.Tests
 {
     /// <summary>
-    /// Conversion jobs, set up as Main sets them up but with a short timeout, since a run ends on
+    /// Conversions, set up as Main sets them up but with a short timeout, since a run ends on
     /// the timer tick after its last file.
     /// </summary>
     public class ConversionTests : IDisposable
