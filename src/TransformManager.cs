@@ -137,6 +137,7 @@ namespace wav2mp3
         public void WaveToMP3()
         {
             int fileIndex = _currentFileIndex;
+            Exception error = null;
             try
             {
                 using (var reader = new AudioFileReader(_sourceFile))
@@ -147,17 +148,21 @@ namespace wav2mp3
             }
             catch (Exception err)
             {
-                lock (_indexLock)
-                    if (fileIndex == _currentFileIndex && !_done)
-                    {
-                        Util.log(err.Message);
-                        fileDeleteError();
-                    }
+                error = err;
             }
 
+            // One lock for the delete and the next file, so a timer tick can't fail this file in
+            // between.
             lock (_indexLock)
                 if (fileIndex == _currentFileIndex && !_done)
+                {
+                    if (error != null)
+                    {
+                        Util.log(error.Message);
+                        fileDeleteError();
+                    }
                     ready();
+                }
         }
 
         /// <summary>
